@@ -817,6 +817,7 @@ namespace MelviRix.Monitor
                     ExecuteMath(mathSetting.StartNo, mathSetting.EndNo,
                         (List<string> vns, List<double> vvs) =>
                         {
+                            updateVariableAction?.Invoke(vns, vvs);
                             if (this.OnDataProviderReady != null)
                             {
                                 this.OnDataProviderReady(this, null);

@@ -7,6 +7,8 @@ using Newtonsoft.Json;
 
 namespace MelviRix.Monitor
 {
+    using Math = System.Math;
+
     public class LvrtSettingDataModel : INotifyPropertyChanged
     {
         #region 是否為第三代功能

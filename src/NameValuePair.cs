@@ -1,8 +1,6 @@
 using System.Windows;
 
 using MelviRix.Data.Core;
-using MelviRix.Data.File;
-using MelviRix.ActionMessage;
 
 namespace MelviRix.Monitor
 {

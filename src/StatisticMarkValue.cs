@@ -5,6 +5,8 @@ using System.Linq;
 
 namespace MelviRix.Monitor
 {
+    using Math = System.Math;
+
     /// <summary>
     /// Computes one mark's value over a window of sample numbers. CursorB = base cursor + T; the
     /// window runs from CursorB - DeltaT1 to CursorB + DeltaT2, with times converted to samples.

@@ -222,7 +222,7 @@ namespace MelviRix.Monitor
         public void ExportCSV(string fullPath, bool exportAlarm = true)
         {
             // Always passes true for the second flag; only the alarm flag comes from the caller.
-            dataModel.ExportCSV(fullPath, true, exportAlarm, SoftwareName, SoftwareVersionNo);
+            dataModel.ExportCSV(fullPath, true, exportAlarm, SoftwareName, SoftwareVersionNo, -1, DateTime.MinValue, DateTime.MaxValue);
         }
 
         public bool ExportBmp(string fullPath)

@@ -8,16 +8,12 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media.Imaging;
 using MelviRix.Data.Core;
-using MelviRix.DataProvider.BinaryDataFile;
-using MelviRix.DataProvider.CSVDataFile;
 using MelviRix.Graph.Trend;
 using MelviRix.Log;
 using MelviRix.Message;
 using MelviRix.Report;
 using MelviRix.Report.Core;
 using MelviRix.WPF.Controls.Monitor;
-using Resource = MelviRix.Data.Core.Resource;
-using MelviRix.VisualMath;
 using MelviRix.Math;
 
 namespace MelviRix.Monitor
@@ -766,7 +762,7 @@ namespace MelviRix.Monitor
                 cB = sw;
             }
 
-            this.dataModel.ShowMathSettingPanel(panel, cA, cB);
+            this.dataModel.ShowMathSettingPanel(panel, cA, cB, this.UpdateLVRTMark);
 
             // Math results depend on the settings edited in the panel, so wave values are
             // refreshed after it closes.

@@ -14,6 +14,8 @@ using System.ComponentModel;
 
 namespace MelviRix.Monitor
 {
+    using Math = System.Math;
+
     public partial class WMultiMonitorPanel : UserControl
     {
         List<SMonitorGroupInfo> monitorGroups;
