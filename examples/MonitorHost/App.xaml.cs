@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace MonitorHost
+{
+    public partial class App : Application
+    {
+    }
+}
