@@ -137,10 +137,12 @@ namespace MelviRix.Monitor
                     SaveDisplaySetting(settings[i], dataFiles[i]);
                 }
 
+                SaveLVRTSetting(dataFiles[0]);
+
                 SaveAlarmToFile();
 
-                // Display settings and alarms are written before Close(true) commits the block
-                // file.
+                // Display settings, LVRT settings and alarms are written before Close(true)
+                // commits the block file.
                 BlockFileTool.Close(true);
             }
         }

@@ -157,6 +157,19 @@ namespace MelviRix.Monitor
         }
 
         /// <summary>
+        /// Opens only this file; OnDataProviderReady shows it once its data is loaded.
+        /// </summary>
+        public ErrorCode OpenDataFile(string fullPath)
+        {
+            ErrorCode result = dataModel.OpenDataFile(fullPath, false, false);
+            if (result == ErrorCode.Success)
+            {
+                CurrentFilePath = fullPath;
+            }
+            return result;
+        }
+
+        /// <summary>
         /// Stores the current display setting next to the data file so it is there the next time
         /// the file is opened.
         /// </summary>
