@@ -76,11 +76,11 @@ namespace MelviRix.Log
     }
 
     /// <summary>
-    /// Appends one line per entry to Monitor.log in the program's folder.
+    /// Appends one line per entry to Monitor.log in the temporary folder.
     /// </summary>
     public class LogWriter
     {
-        private readonly string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Monitor.log");
+        private readonly string path = Path.Combine(Path.GetTempPath(), "Monitor.log");
         private readonly object sync = new object();
 
         private LogWriter()
