@@ -139,6 +139,12 @@ namespace MelviRix.Monitor
 
                 SaveLVRTSetting(dataFiles[0]);
 
+                if (mathExecuted)
+                {
+                    SaveMathSetting(MakeMathSettingFilePath(), mathSetting);
+                    SaveMathCacheFile();
+                }
+
                 SaveAlarmToFile();
 
                 // Display settings, LVRT settings and alarms are written before Close(true)
@@ -1649,6 +1655,7 @@ namespace MelviRix.Monitor
             this.norfuncs = norfuncs;
 
             this.isExtFunc = isExtFunc;
+            LvrtSetting.Submit(isExtFunc, wiring, funcs, phases, norfuncs, elements, periods, chNoList, valueType, ratedU, ratedPhaseU, ratedP);
         }
         #endregion
         #endregion
@@ -1678,6 +1685,7 @@ namespace MelviRix.Monitor
         {
             monitorGroups = new List<SMonitorGroupInfo>();
             fileReaders = new List<IDataFileReader>();
+            CurrentFiles.Clear();
 
             ErrorCode errorCode = ErrorCode.Success;
             deviceSerialNo = string.Empty;
@@ -1960,6 +1968,17 @@ namespace MelviRix.Monitor
                     sw.Restart();
 
 
+                    LoadStatisticMarkSetting();
+
+                    //読み込みISP設定
+                    LoadISPSetting(dataFiles[0]);
+
+                    //LVRT設定ファイル
+                    if (!LoadLVRTSetting(dataFiles[0]) && !string.IsNullOrEmpty(ISPSetting))
+                    {
+                        LvrtSetting.GetLvrtSetting(ISPSetting);
+                    }
+
                     LoadMathCacheFile();
                     MathSetting s;
                     if (LoadMathSetting(MakeMathSettingFilePath(), out s))
@@ -1991,17 +2010,6 @@ namespace MelviRix.Monitor
                     // This is cleared after ExecuteMath was only started, so it does not mean the
                     // saved math has finished.
                     mathExecuted = false;
-
-                    LoadStatisticMarkSetting();
-
-                    //読み込みISP設定
-                    LoadISPSetting(dataFiles[0]);
-
-                    //LVRT設定ファイル
-                    if (!LoadLVRTSetting(dataFiles[0]) && !string.IsNullOrEmpty(ISPSetting))
-                    {
-                        LvrtSetting.GetLvrtSetting(ISPSetting);
-                    }
 
                     BlockFileTool.Close(false);
                 });

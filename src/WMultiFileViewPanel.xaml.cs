@@ -779,6 +779,7 @@ namespace MelviRix.Monitor
             // Marks are rebuilt and the monitor set up again only when the dialog returns true.
             if (dlg.ShowDialog().Value)
             {
+                this.dataModel.GetStatisticMarkMgr().Save(this.dataModel.MakeMarkSettingFilePath());
                 this.dataModel.ConstructStatisticMark();
                 this.monitor.Setup(this.dataModel.GetMonitorGroups());
                 this.monitor.UpdateData();

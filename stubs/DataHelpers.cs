@@ -199,12 +199,13 @@ namespace MelviRix.Data.Core
         }
 
         /// <summary>
-        /// At most maxChNum tags, wavePerGroup to a group, with at least one group.
+        /// At most maxChNum tags, wavePerGroup to a group. There are always maxChNum / wavePerGroup
+        /// groups, used or not, so the settings of one recording's files line up by group.
         /// </summary>
         internal static DisplaySetting Construct(List<TagInfo> tags, int maxChNum, int wavePerGroup, LabelMode labelMode, bool timeMode)
         {
             int chNum = System.Math.Min(tags.Count, maxChNum);
-            DisplaySetting setting = new DisplaySetting(System.Math.Max(1, (chNum + wavePerGroup - 1) / wavePerGroup), wavePerGroup);
+            DisplaySetting setting = new DisplaySetting(maxChNum / wavePerGroup, wavePerGroup);
             setting.labelMode = labelMode;
             setting.timeMode = timeMode ? 1 : 0;
             for (int i = 0; i < chNum; i++)

@@ -1,7 +1,7 @@
 // MelviRix.WPF.Controls.Monitor, plain stand-ins for the maker's trend, status, block-bar, list,
 // statistics and settings panels. They draw nothing and raise none of their events: each keeps
-// what it is later asked for (groups, active group, cursors, marks) and hands it back. Images are null, except the trend image, which is a blank bitmap for the
-// reports to use.
+// what it is later asked for (groups, active group, cursors) and hands it back; marks go to the
+// group's display setting. Every image is a blank bitmap of the control's size.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -105,7 +105,7 @@ namespace MelviRix.WPF.Controls.Monitor
 
         public WSingleGroupMonitorPanel GetFocusMonitor() => focus;
 
-        public System.Drawing.Image GetImage() => null;
+        public System.Drawing.Image GetImage() => new System.Drawing.Bitmap(System.Math.Max(1, (int)ActualWidth), System.Math.Max(1, (int)ActualHeight));
     }
 
     public class DataBlockViewBar : UserControl
@@ -139,7 +139,6 @@ namespace MelviRix.WPF.Controls.Monitor
     /// </summary>
     public class WMultiIntervalMonitorPanel : UserControl
     {
-        private readonly List<DataMark> marks = new List<DataMark>();
         private List<SMonitorGroupInfo> groups = new List<SMonitorGroupInfo>();
         private int activeGroupNo;
         private DateTime cursorA;
@@ -221,11 +220,11 @@ namespace MelviRix.WPF.Controls.Monitor
 
         public void ChangeGroup(int groupIndex) => activeGroupNo = groupIndex;
 
-        public System.Drawing.Image GetImage() => null;
+        public System.Drawing.Image GetImage() => GetTrendImage();
 
-        public System.Drawing.Image PrintToImage() => null;
+        public System.Drawing.Image PrintToImage() => GetTrendImage();
 
-        public System.Drawing.Image PrintToRangeImage() => null;
+        public System.Drawing.Image PrintToRangeImage() => GetTrendImage();
 
         public System.Drawing.Image GetTrendImage() => new System.Drawing.Bitmap(System.Math.Max(1, (int)ActualWidth), System.Math.Max(1, (int)ActualHeight));
 
@@ -245,9 +244,20 @@ namespace MelviRix.WPF.Controls.Monitor
 
         public bool IsMinized() => false;
 
+        /// <summary>
+        /// The mark goes to the display setting of the monitor group, under the next free number.
+        /// </summary>
         public void AddMark(int monitorGroupNo, long dataNo, long groupMask, string mark, bool x)
         {
-            marks.Add(new DataMark { MarkNo = monitorGroupNo, dataNo = dataNo, groupMask = groupMask, label = mark, time = DateTime.Now });
+            SMonitorGroupInfo group = groups.FirstOrDefault(g => g.MonitorGroupNo == monitorGroupNo);
+            if (group?.DisplaySetting == null)
+            {
+                return;
+            }
+
+            DateTime dataTime = DateTime.Now;
+            group.DataProvider?.GetTime(dataNo, out dataTime);
+            group.DisplaySetting.AddMark(new DataMark { MarkNo = -1, dataNo = dataNo, groupMask = groupMask, label = mark, time = DateTime.Now, dataTime = dataTime });
         }
 
         /// <summary>
@@ -255,7 +265,16 @@ namespace MelviRix.WPF.Controls.Monitor
         /// </summary>
         public void DeleteMark(int monitorGroupNo, int groupNo, long start, long end)
         {
-            marks.RemoveAll(m => m.MarkNo == monitorGroupNo && m.dataNo >= start && m.dataNo <= end);
+            DisplaySetting setting = groups.FirstOrDefault(g => g.MonitorGroupNo == monitorGroupNo)?.DisplaySetting;
+            if (setting == null)
+            {
+                return;
+            }
+
+            foreach (int markNo in setting.dataMarks.Where(m => m.Value.dataNo >= start && m.Value.dataNo <= end).Select(m => m.Key).ToList())
+            {
+                setting.dataMarks.Remove(markNo);
+            }
         }
 
         public void UpdateMark(int monitorGroupNo, MarkBase mark, long dataNo, string param)

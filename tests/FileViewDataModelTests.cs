@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using MelviRix.BlockFile;
@@ -17,15 +18,15 @@ namespace Monitor.Tests
             string file = DataFiles.Write(DataFiles.NewFolder(), "Data-1-0001.ptf", Guid.NewGuid(), "1,2", "3,4");
             var model = new TestModel();
             Assert.Equal(ErrorCode.Success, model.Open(file));
-            model.LvrtSetting.Is1P2W = true;
-            model.LvrtSetting.RatedU = 230;
-            model.LvrtSetting.RatedP = 5;
+            model.SetLVRTSetting("1P2W", new[] { "U" }, new string[0], new string[0], new[] { "E1" }, new[] { "FULL" },
+                new List<int> { 0, 1, 2, 3, 4, 5 }, EnumValueType.Percent, 230, 230, 5000);
 
             model.CloseDataFile();
 
             Assert.True(new DisplaySetting(0, 0).Load(Path.ChangeExtension(file, ".pts")));
             Assert.True(BlockFileTool.ReadFileByExtName(Path.ChangeExtension(file, ".lvrt"), out LvrtSettingDataModel saved));
             Assert.True(saved.Is1P2W);
+            Assert.Equal(5, saved.RatedP);
             Assert.True(saved.Compare(model.LvrtSetting));
         }
 
@@ -41,6 +42,8 @@ namespace Monitor.Tests
             Assert.Equal(ErrorCode.Success, result);
             Assert.Equal(new[] { 2, 1 }, model.GetMonitorGroups().Select(g => g.MonitorGroupNo));
             Assert.Equal("SN01", model.GetFileDeviceSerialNo());
+            Assert.Equal(ErrorCode.Success, model.Open(model.CurrentFiles.ToArray()));
+            Assert.Equal(new[] { "Data-2-0001.ptf", "Data.ptf" }, model.CurrentFiles.Select(Path.GetFileName));
         }
 
         [Fact]

@@ -82,18 +82,23 @@ namespace Monitor.Tests
         }
 
         [Fact]
-        public void SavedMathSettingLoadsBackAndAMissingOneDoesNot()
+        public void CloseDataFileSavesTheMathSettingOnlyAfterMathRan()
         {
-            string path = Path.Combine(DataFiles.NewFolder(), "Data.math");
+            string file = DataFiles.Write(DataFiles.NewFolder(), "Data.ptf", System.Guid.NewGuid(), "1,2");
+            string path = Path.ChangeExtension(file, "math");
             var model = new TestModel();
+            Assert.Equal(MelviRix.Message.ErrorCode.Success, model.Open(file));
             model.SetLvrtMathSetting("1P2W", new[] { "U" }, none, none, new[] { "E1" }, new[] { "FULL" }, channels, EnumValueType.Actual);
 
-            Assert.True(FileViewDataModel.SaveMathSetting(path, model.MathSetting));
+            model.CloseDataFile();
+            Assert.False(FileViewDataModel.LoadMathSetting(path, out MathSetting missing));
+            Assert.Null(missing);
+
+            model.MathExecuted = true;
+            model.CloseDataFile();
             Assert.True(FileViewDataModel.LoadMathSetting(path, out MathSetting loaded));
             Assert.Equal(Expressions(model.MathSetting), Expressions(loaded));
             Assert.Equal(model.MathSetting.Tags.Count, loaded.Tags.Count);
-            Assert.False(FileViewDataModel.LoadMathSetting(path + ".none", out MathSetting missing));
-            Assert.Null(missing);
         }
     }
 }

@@ -45,6 +45,8 @@ namespace Monitor.Tests
     {
         internal MathSetting MathSetting => mathSetting;
 
+        internal bool MathExecuted { set => mathExecuted = value; }
+
         internal ErrorCode Open(params string[] files)
         {
             dataFiles = files.ToList();

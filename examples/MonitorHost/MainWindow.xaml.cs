@@ -18,7 +18,7 @@ namespace MonitorHost
             string[] args = Environment.GetCommandLineArgs();
             if (args.Length > 1)
             {
-                Loaded += (sender, e) => Title = args[1] + ": " + filePanel.OpenDataFile(args[1], false, true);
+                Loaded += (sender, e) => Title = args[1] + ": " + filePanel.OpenDataFile(System.IO.Path.GetFullPath(args[1]), false, true);
             }
             Closed += (sender, e) => filePanel.CloseDataFile();
         }
