@@ -221,8 +221,8 @@ namespace MelviRix.Monitor
             var len = monitorGroups.Where(i => i.MonitorGroupNo == monitorGroupNo);
             if (len != null)
             {
-                // First() throws when no group has this number.
-                var ite = len.ToList().First();
+                // Null when no group has this number.
+                var ite = len.ToList().FirstOrDefault();
                 if (ite != null)
                 {
                     setting = ite.DisplaySetting;
@@ -326,8 +326,8 @@ namespace MelviRix.Monitor
             DateTime start, DateTime end)
         {
             FileInfo fi = new FileInfo(path);
-            // The name is cut at the first occurrence of the extension text in the path.
-            string name = path.Substring(0, path.IndexOf(fi.Extension));
+            // The name is the path without its extension.
+            string name = path.Substring(0, path.Length - fi.Extension.Length);
 
             if (monitorGroups != null)
             {
@@ -602,12 +602,12 @@ namespace MelviRix.Monitor
             m_oNewThread.CurrentCulture = culture;
             m_oNewThread.CurrentUICulture = culture;
             m_oNewThread.SetApartmentState(ApartmentState.STA);
-            m_oNewThread.Start();
 
             if (busyIndicator != null)
             {
                 busyIndicator.ShowProgressIndicator(Resource.IDS_MakeReport);
             }
+            m_oNewThread.Start();
 
             // Always returns true. A report error is shown later on the UI thread.
             return true;
@@ -1161,17 +1161,17 @@ namespace MelviRix.Monitor
                         // s.Tags has a fixed capacity. funcs times periods times phases, plus
                         // elements, plus the extended copies, must fit in it.
                         s.Tags[tagIdx].isInUse = true;
-                        s.Tags[tagIdx].expression = string.Format(namePatternP,
+                        s.Tags[tagIdx].expression = string.Format(System.Globalization.CultureInfo.InvariantCulture, namePatternP,
                             func, period, "C" + (chNoList[0] + 1).ToString(), "C" + (chNoList[1] + 1).ToString(), "C" + (chNoList[0] + 1).ToString(), interval);
                         if (valueType == EnumValueType.Percent)
                         {
                             // The rated value is appended as text into the expression. For
                             // example, U with ratedU 400 in Percent mode ends with " / 400 * 100".
-                            s.Tags[tagIdx].expression += " / " + ratedValue + " * 100";
+                            s.Tags[tagIdx].expression += " / " + ratedValue.ToString(System.Globalization.CultureInfo.InvariantCulture) + " * 100";
                         }
                         else if (valueType == EnumValueType.PerUnit)
                         {
-                            s.Tags[tagIdx].expression += " / " + ratedValue;
+                            s.Tags[tagIdx].expression += " / " + ratedValue.ToString(System.Globalization.CultureInfo.InvariantCulture);
                         }
                         s.Tags[tagIdx].tagInfo = CreateMathTag(tagIdx, string.Format(namePatternXtX, func, period), unit);
                         tagIdx++;
@@ -1183,14 +1183,14 @@ namespace MelviRix.Monitor
                         string unit = GetUnit(func, valueType);
 
                         s.Tags[tagIdx].isInUse = true;
-                        s.Tags[tagIdx].expression = string.Format(namePatternPY, func, period, "C" + (chNoList[0] + 1).ToString(), "C" + (chNoList[1] + 1).ToString(), "C" + (chNoList[0] + 1).ToString(), interval);
+                        s.Tags[tagIdx].expression = string.Format(System.Globalization.CultureInfo.InvariantCulture, namePatternPY, func, period, "C" + (chNoList[0] + 1).ToString(), "C" + (chNoList[1] + 1).ToString(), "C" + (chNoList[0] + 1).ToString(), interval);
                         if (valueType == EnumValueType.Percent)
                         {
-                            s.Tags[tagIdx].expression += " / " + ratedValue + " * 100";
+                            s.Tags[tagIdx].expression += " / " + ratedValue.ToString(System.Globalization.CultureInfo.InvariantCulture) + " * 100";
                         }
                         else if (valueType == EnumValueType.PerUnit)
                         {
-                            s.Tags[tagIdx].expression += " / " + ratedValue;
+                            s.Tags[tagIdx].expression += " / " + ratedValue.ToString(System.Globalization.CultureInfo.InvariantCulture);
                         }
 
                         s.Tags[tagIdx].tagInfo = CreateMathTag(tagIdx, string.Format(namePatternTN2, func, period, elements[0]), unit);
@@ -1255,15 +1255,15 @@ namespace MelviRix.Monitor
                         {
                             s.Tags[tagIdx].isInUse = true;
                             s.Tags[tagIdx].expression = string.Format(
-                                namePatternP,
+                                System.Globalization.CultureInfo.InvariantCulture, namePatternP,
                                 func, period, phase, u1p, u2p, u3p, u1n, u2n, u3n, un, interval);
                             if (valueType == EnumValueType.Percent)
                             {
-                                s.Tags[tagIdx].expression += " / " + ratedValue + " * 100";
+                                s.Tags[tagIdx].expression += " / " + ratedValue.ToString(System.Globalization.CultureInfo.InvariantCulture) + " * 100";
                             }
                             else if (valueType == EnumValueType.PerUnit)
                             {
-                                s.Tags[tagIdx].expression += " / " + ratedValue;
+                                s.Tags[tagIdx].expression += " / " + ratedValue.ToString(System.Globalization.CultureInfo.InvariantCulture);
                             }
 
                             s.Tags[tagIdx].tagInfo = CreateMathTag(tagIdx, string.Format(namePatternXtNx, func, period, phase), unit);
@@ -1307,11 +1307,11 @@ namespace MelviRix.Monitor
                                     un2 = u3n;
                                 }
 
-                                expression = string.Format(namePatternTN, func, period, up, un2, un, interval);
+                                expression = string.Format(System.Globalization.CultureInfo.InvariantCulture, namePatternTN, func, period, up, un2, un, interval);
                             }
                             else
                             {
-                                expression = string.Format(namePatternTNT, func, period, u1p, u1n, u2p, u2n, u3p, u3n, un, interval);
+                                expression = string.Format(System.Globalization.CultureInfo.InvariantCulture, namePatternTNT, func, period, u1p, u1n, u2p, u2n, u3p, u3n, un, interval);
                             }
 
                             s.Tags[tagIdx].isInUse = true;
@@ -1319,11 +1319,11 @@ namespace MelviRix.Monitor
 
                             if (valueType == EnumValueType.Percent)
                             {
-                                s.Tags[tagIdx].expression += " / " + ratedValue + " * 100";
+                                s.Tags[tagIdx].expression += " / " + ratedValue.ToString(System.Globalization.CultureInfo.InvariantCulture) + " * 100";
                             }
                             else if (valueType == EnumValueType.PerUnit)
                             {
-                                s.Tags[tagIdx].expression += " / " + ratedValue;
+                                s.Tags[tagIdx].expression += " / " + ratedValue.ToString(System.Globalization.CultureInfo.InvariantCulture);
                             }
 
                             s.Tags[tagIdx].tagInfo = CreateMathTag(tagIdx, string.Format(namePatternXtNx, func, period, element), unit);
@@ -1623,12 +1623,12 @@ namespace MelviRix.Monitor
             m_oNewThread.CurrentCulture = culture;
             m_oNewThread.CurrentUICulture = culture;
             m_oNewThread.SetApartmentState(ApartmentState.STA);
-            m_oNewThread.Start();
 
             if (busyIndicator != null)
             {
                 busyIndicator.ShowProgressIndicator(Resource.IDS_MakeReport);
             }
+            m_oNewThread.Start();
 
             return true;
         }
@@ -2258,6 +2258,7 @@ namespace MelviRix.Monitor
             List<ExportSetting> settings = null)
         {
             bool ret = false;
+            CSVWriter writer = null;
 
             try
             {
@@ -2297,12 +2298,12 @@ namespace MelviRix.Monitor
                 // points.
                 long dataNum = (endNo - startNo + 1) / exportDataStep;
 
-                if (dataNum > 0 && (endNo - startNo + 1) % exportDataStep != 0)
+                if (endNo >= startNo && (endNo - startNo + 1) % exportDataStep != 0)
                 {
                     dataNum++;
                 }
 
-                CSVWriter writer = new CSVWriter(
+                writer = new CSVWriter(
                     new CSVFileSetting
                     {
                         StartTime = startTime,
@@ -2343,6 +2344,8 @@ namespace MelviRix.Monitor
             catch (Exception)
             {
                 ret = false;
+                // The file is not left open; closing can fail for the same reason as the export.
+                try { writer?.Close(); } catch (Exception) { }
                 LogWriter.Instance.WriteToLog(EventLogEntryType.Error, "Failed to export csv file");
             }
 
@@ -2552,7 +2555,10 @@ namespace MelviRix.Monitor
                     }
                 }
             }
-            catch (Exception) { }
+            catch (Exception e)
+            {
+                LogWriter.Instance.WriteToLog(e);
+            }
         }
 
         private string GetAlarmFileFullPath()
@@ -2696,7 +2702,7 @@ namespace MelviRix.Monitor
 
                     // Counts channel values, not time points. For example, 8 tags over points 100
                     // to 199 give 800.
-                    totalDataNum += monitorGroups[i].DataProvider.TagNum * (endNo - startNo + 1);
+                    totalDataNum += monitorGroups[i].DataProvider.TagNum * (System.Math.Abs(endNo - startNo) + 1);
                 }
             }
 
@@ -2837,7 +2843,7 @@ namespace MelviRix.Monitor
 
             if (ret)
             {
-                byte[] data = ms.GetBuffer();
+                byte[] data = ms.ToArray();
                 BlockFileTool.WriteFile(HistoryMathEngine.MakeCacheFilePath(dataFiles[0]), data);
             }
 
@@ -2888,10 +2894,11 @@ namespace MelviRix.Monitor
             bool ret = false;
             string path = Path.ChangeExtension(dataFilePath, ".isp");
             byte[] data = null;
+            this.ISPSetting = "";
             if (BlockFileTool.ReadDataByExtName(path, out data) && data != null)
             {
-                // The ISP text is decoded as UTF-8. ISPSetting is left unchanged when there is no
-                // .isp entry.
+                // The ISP text is decoded as UTF-8. ISPSetting is empty when there is no .isp
+                // entry.
                 this.ISPSetting = System.Text.Encoding.UTF8.GetString(data);
             }
             return ret;
@@ -2907,10 +2914,10 @@ namespace MelviRix.Monitor
             string path = Path.ChangeExtension(dataFilePath, ".lvrt");
 
             LvrtSettingDataModel data = null;
-            // A missing entry or a null result counts as not loaded, and LvrtSetting keeps its
-            // current value.
+            // A missing entry or a null result counts as not loaded, and LvrtSetting starts from
+            // the defaults.
             bool ret = BlockFileTool.ReadFileByExtName<LvrtSettingDataModel>(path, out data) && data != null;
-            if (ret) { this.LvrtSetting = data; }
+            this.LvrtSetting = ret ? data : new LvrtSettingDataModel();
             return ret;
         }
         #endregion

@@ -441,15 +441,13 @@ namespace MelviRix.Monitor
             {
                 // Reads settings saved in the older layout: MonitorSet.RatedPk, MonitorSet.RatedU,
                 // and ElementViewItems[0].Wiring, where 4 means 3P4W, 3 means 3V3A, and anything
-                // else means 1P2W. RatedU is set before the wiring, so phase voltage is derived
-                // from the wiring already in place, and the wiring setter then recomputes line
-                // voltage from it.
+                // else means 1P2W. RatedU is set after the wiring, so phase voltage is derived
+                // from the loaded wiring.
                 dynamic lvrtSettingObject = JsonConvert.DeserializeObject(json);
                 var monitorSet = lvrtSettingObject.MonitorSet;
 
                 dynamic elementViewItems = lvrtSettingObject.ElementViewItems;
                 RatedP = (double)monitorSet.RatedPk;
-                RatedU = (double)monitorSet.RatedU;
                 if (elementViewItems[0].Wiring == 4)
                 {
                     WiringType = EnumWiringType.W_3P4W;
@@ -462,6 +460,7 @@ namespace MelviRix.Monitor
                 {
                     WiringType = EnumWiringType.W_1P2W;
                 }
+                RatedU = (double)monitorSet.RatedU;
             }
             catch
             {

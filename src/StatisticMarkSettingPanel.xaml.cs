@@ -257,8 +257,8 @@ namespace MelviRix.Monitor
         }
 
         /// <summary>
-        /// Splits off the longest all-digit suffix that int.TryParse accepts. Example: "Ch012"
-        /// gives base "Ch", width 3, value 12.
+        /// Splits off the longest all-digit suffix that int.TryParse accepts, with no space or
+        /// sign. Example: "Ch012" gives base "Ch", width 3, value 12.
         /// </summary>
         private static void ParseStringEndDigit(string str, out string baseStr, out int digitNum, out int value)
         {
@@ -271,7 +271,7 @@ namespace MelviRix.Monitor
                 // parse ends the scan.
                 string tempStr = str.Substring(str.Length - i - 1);
                 int tempValue;
-                bool isSuccess = int.TryParse(tempStr, out tempValue);
+                bool isSuccess = int.TryParse(tempStr, System.Globalization.NumberStyles.None, System.Globalization.CultureInfo.InvariantCulture, out tempValue);
                 if (!isSuccess) break;
                 digitNum = tempStr.Length;
                 baseStr = str.Substring(0, str.Length - digitNum);

@@ -254,6 +254,7 @@ namespace MelviRix.Monitor
                 using (Stream stm = new MemoryStream())
                 {
                     pngEncoder.Save(stm);
+                    stm.Position = 0;
                     System.Drawing.Image img = groupMonitor.GetImage();
                     // With no graph image nothing is written, yet the method still returns true.
                     if (img != null)

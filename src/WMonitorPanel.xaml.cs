@@ -191,12 +191,16 @@ namespace MelviRix.Monitor
             this.labelMode = labelMode;
             this.timeMode = timeMode;
 
-            // The modes are always stored so a later Setup uses them; the display is rebuilt only
-            // once both a provider and a setting exist.
-            if (dataProvider != null && displaySetting != null)
+            // The modes are always stored, in the setting too, so a later Setup uses them; the
+            // display is rebuilt only once both a provider and a setting exist.
+            if (displaySetting != null)
             {
                 displaySetting.labelMode = labelMode;
                 displaySetting.timeMode = timeMode;
+            }
+
+            if (dataProvider != null && displaySetting != null)
+            {
                 Setup(dataProvider, displaySetting);
             }
         }

@@ -362,6 +362,7 @@ namespace MelviRix.Monitor
                 using (Stream st = new MemoryStream())
                 {
                     encoder.Save(st);
+                    st.Position = 0;
 
                     System.Drawing.Image graph = this.monitor.GetImage();
                     if (graph != null)
@@ -407,6 +408,7 @@ namespace MelviRix.Monitor
                 using (Stream st = new MemoryStream())
                 {
                     encoder.Save(st);
+                    st.Position = 0;
 
                     System.Drawing.Image graph = this.monitor.PrintToImage();
                     if (graph != null)
@@ -448,6 +450,7 @@ namespace MelviRix.Monitor
                 using (Stream st = new MemoryStream())
                 {
                     encoder.Save(st);
+                    st.Position = 0;
 
                     System.Drawing.Image graph = this.monitor.PrintToRangeImage();
                     if (graph != null)
@@ -623,7 +626,7 @@ namespace MelviRix.Monitor
         {
             // Captured when this method runs, including into the recalculation handler created the
             // first time. Both callbacks keep using that same list, so dimension conversion is
-            // always taken from its first entry.
+            // always taken from its first entry, and is off when it is empty.
             var settings = this.dataModel.GetDisplaySettings();
             if (this.statisticsPanel == null)
             {
@@ -643,7 +646,7 @@ namespace MelviRix.Monitor
 
                     this.dataModel.GenerateStatistic(groupNo, cursorA, cursorB, (results) =>
                     {
-                        this.statisticsPanel.Setup(results, this.dataModel.GetLabelMode(), this.dataModel.GetTimeMode(), settings[0].dimensionAutoConvert);
+                        this.statisticsPanel.Setup(results, this.dataModel.GetLabelMode(), this.dataModel.GetTimeMode(), settings.Count > 0 && settings[0].dimensionAutoConvert);
                     });
                 };
             }
@@ -671,7 +674,7 @@ namespace MelviRix.Monitor
                     };
                     dlg.Show();
 
-                    this.statisticsPanel.Setup(results, this.dataModel.GetLabelMode(), this.dataModel.GetTimeMode(), settings[0].dimensionAutoConvert);
+                    this.statisticsPanel.Setup(results, this.dataModel.GetLabelMode(), this.dataModel.GetTimeMode(), settings.Count > 0 && settings[0].dimensionAutoConvert);
                 });
             }
             else

@@ -391,9 +391,9 @@ namespace MelviRix.Monitor
                     int activeGroupNo = monitor.GetActiveGroupNo();
                     GenerateStatisticAysnc(activeGroupNo, cursorA, cursorB, (List<StatisticResult> results) =>
                     {
-                        // Unit conversion always follows the first group's setting, so
-                        // displaySettings must hold at least one entry.
-                        statisticsPanel.Setup(results, labelMode, timeMode, displaySettings[0].dimensionAutoConvert);
+                        // Unit conversion always follows the first group's setting; with no
+                        // setting yet it is off.
+                        statisticsPanel.Setup(results, labelMode, timeMode, displaySettings.Count > 0 && displaySettings[0].dimensionAutoConvert);
                     });
                 };
             }
@@ -414,7 +414,7 @@ namespace MelviRix.Monitor
                     statisticsPanel.Dialog = dialog;
                     dialog.Show();
 
-                    statisticsPanel.Setup(results, labelMode, timeMode, displaySettings[0].dimensionAutoConvert);
+                    statisticsPanel.Setup(results, labelMode, timeMode, displaySettings.Count > 0 && displaySettings[0].dimensionAutoConvert);
                 });
             }
             else
@@ -643,7 +643,7 @@ namespace MelviRix.Monitor
 
         /// <summary>
         /// Counts tag values between the cursors, inclusive at both ends; for example 8 tags over
-        /// data numbers 100 to 199 give 8 * 100 = 800. Reversed cursors give a negative count.
+        /// data numbers 100 to 199 give 8 * 100 = 800, in either cursor order.
         /// </summary>
         long CalcSelectedDataNum(DateTime cursorA, DateTime cursorB)
         {
@@ -656,7 +656,7 @@ namespace MelviRix.Monitor
                     {
                         long dataA = dataProviders[i].GetDataNo(cursorA);
                         long dataB = dataProviders[i].GetDataNo(cursorB);
-                        sum += dataProviders[i].TagNum * (dataB - dataA + 1);
+                        sum += dataProviders[i].TagNum * (Math.Abs(dataB - dataA) + 1);
                     }
                 }
             }

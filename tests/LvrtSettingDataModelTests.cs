@@ -104,7 +104,8 @@ namespace Monitor.Tests
 
             Assert.Equal(20, model.RatedP);
             Assert.Equal(new[] { is3V3A, is3P4W, is1P2W }, new[] { model.Is3V3A, model.Is3P4W, model.Is1P2W });
-            Assert.Equal(690 / Math.Sqrt(3), model.RatedPhaseU, 9);
+            Assert.Equal(690, model.RatedU);
+            Assert.Equal(is1P2W ? 690 : 690 / Math.Sqrt(3), model.RatedPhaseU, 9);
         }
 
         [Fact]

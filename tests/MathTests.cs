@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using MelviRix.Data.Core;
@@ -66,6 +67,26 @@ namespace Monitor.Tests
             Assert.Equal(4, copy.index);
             Assert.Equal(TagConfig.MakeMathChNo(4), copy.channelInfo.no);
             Assert.Equal("U_FULL_POS", model.MathSetting.Tags[3].tagInfo.tagNo);
+        }
+
+        [Fact]
+        public void NumbersInExpressionsKeepTheirPointUnderACommaCulture()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var model = new TestModel();
+
+                model.SetLvrtMathSetting("1P2W", new[] { "U" }, none, none, new[] { "E1" }, new[] { "FULL" },
+                    channels, EnumValueType.PerUnit, 400, 230.5, isExtFunc: true);
+
+                Assert.Equal("U_FULL(C1,C2,C1,0.2) / 230.5", model.MathSetting.Tags[0].expression);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
