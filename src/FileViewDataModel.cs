@@ -62,7 +62,7 @@ namespace MelviRix.Monitor
 
         protected const double extInterval = 0.2;
 
-        private string rootJasonKey = "alarms";
+        private string rootJsonKey = "alarms";
 
         public FileViewDataModel()
         {
@@ -218,14 +218,14 @@ namespace MelviRix.Monitor
         {
             DisplaySetting setting = null;
 
-            var len = monitorGroups.Where(i => i.MonitorGroupNo == monitorGroupNo);
-            if (len != null)
+            var groups = monitorGroups.Where(i => i.MonitorGroupNo == monitorGroupNo);
+            if (groups != null)
             {
                 // Null when no group has this number.
-                var ite = len.ToList().FirstOrDefault();
-                if (ite != null)
+                var group = groups.ToList().FirstOrDefault();
+                if (group != null)
                 {
-                    setting = ite.DisplaySetting;
+                    setting = group.DisplaySetting;
                 }
             }
 
@@ -245,30 +245,30 @@ namespace MelviRix.Monitor
                     for (int j = 0; j < groupNum; j++)
                     {
                         GroupSetting group = monitorGroups[i].DisplaySetting.groups[j];
-                        GroupSetting group02 = settings[i].groups[j];
+                        GroupSetting sourceGroup = settings[i].groups[j];
 
-                        group.use = group02.use;
-                        group.groupName = group02.groupName;
+                        group.use = sourceGroup.use;
+                        group.groupName = sourceGroup.groupName;
 
                         bool use = false;
                         int waveNum = group.waves.Length;
                         for (int k = 0; k < waveNum; k++)
                         {
                             WaveSetting wave = group.waves[k];
-                            WaveSetting wave02 = group02.waves[k];
+                            WaveSetting sourceWave = sourceGroup.waves[k];
 
-                            wave.use = wave02.use;
-                            wave.color = wave02.color;
-                            wave.format = wave02.format;
-                            wave.index = wave02.index;
-                            wave.logicalChNo = wave02.logicalChNo;
-                            wave.meterType = wave02.meterType;
-                            wave.scaleMax = wave02.scaleMax;
-                            wave.scaleMin = wave02.scaleMin;
+                            wave.use = sourceWave.use;
+                            wave.color = sourceWave.color;
+                            wave.format = sourceWave.format;
+                            wave.index = sourceWave.index;
+                            wave.logicalChNo = sourceWave.logicalChNo;
+                            wave.meterType = sourceWave.meterType;
+                            wave.scaleMax = sourceWave.scaleMax;
+                            wave.scaleMin = sourceWave.scaleMin;
                             // The axis is cloned so the two views do not share one object.
-                            wave.yAxis = wave02.yAxis.Clone();
-                            wave.zoneMax = wave02.zoneMax;
-                            wave.zoneMin = wave02.zoneMin;
+                            wave.yAxis = sourceWave.yAxis.Clone();
+                            wave.zoneMax = sourceWave.zoneMax;
+                            wave.zoneMin = sourceWave.zoneMin;
 
                             // Group use is recomputed from the waves and overrides the value
                             // copied above. A group counts as used when any wave has a channel.
@@ -491,7 +491,7 @@ namespace MelviRix.Monitor
                 Newtonsoft.Json.Linq.JArray jAlarms = new Newtonsoft.Json.Linq.JArray();
 
                 Newtonsoft.Json.Linq.JObject jRoot = new Newtonsoft.Json.Linq.JObject();
-                jRoot[rootJasonKey] = jAlarms;
+                jRoot[rootJsonKey] = jAlarms;
 
                 foreach (AlarmInfo alarm in alarms)
                 {
@@ -526,13 +526,13 @@ namespace MelviRix.Monitor
                 ExecAllDataAction(
                     () =>
                     {
-                        GenerateStatisticAysnc(groupNo, cursorA, cursorB, postAction);
+                        GenerateStatisticAsync(groupNo, cursorA, cursorB, postAction);
                     }
                 );
             }
             else
             {
-                GenerateStatisticAysnc(groupNo, cursorA, cursorB, postAction);
+                GenerateStatisticAsync(groupNo, cursorA, cursorB, postAction);
             }
         }
         #endregion
@@ -546,7 +546,7 @@ namespace MelviRix.Monitor
 
             // The report runs on its own STA thread with the caller's culture, so formatting and
             // any STA-only components follow that culture.
-            Thread m_oNewThread = new Thread(new ThreadStart(() =>
+            Thread reportThread = new Thread(new ThreadStart(() =>
             {
                 ReportErrorCode errorCode = ReportErrorCode.Success;
                 ReportMaker reportMaker = new ReportMaker();
@@ -599,15 +599,15 @@ namespace MelviRix.Monitor
                     });
                 }
             }));
-            m_oNewThread.CurrentCulture = culture;
-            m_oNewThread.CurrentUICulture = culture;
-            m_oNewThread.SetApartmentState(ApartmentState.STA);
+            reportThread.CurrentCulture = culture;
+            reportThread.CurrentUICulture = culture;
+            reportThread.SetApartmentState(ApartmentState.STA);
 
             if (busyIndicator != null)
             {
                 busyIndicator.ShowProgressIndicator(Resource.IDS_MakeReport);
             }
-            m_oNewThread.Start();
+            reportThread.Start();
 
             // Always returns true. A report error is shown later on the UI thread.
             return true;
@@ -681,7 +681,7 @@ namespace MelviRix.Monitor
 
             // Only settings that reference a channel (RefChNo above 0) get marks.
             // DeleteStatisticMark sets RefChNo to -1, which drops a setting from here.
-            List<StatisticMarkSetting> stmarkSetings = smarkMgr.SettingItemList.Where(m => m.RefChNo > 0).ToList();
+            List<StatisticMarkSetting> stmarkSettings = smarkMgr.SettingItemList.Where(m => m.RefChNo > 0).ToList();
 
             List<DataMark> statisticMarks = new List<DataMark>();
             foreach (int markNo in setting.dataMarks.Keys)
@@ -691,7 +691,7 @@ namespace MelviRix.Monitor
 
                 if (DataMarkHelper.TryParseMarkLVRTStatisticsParam(setting.dataMarks[markNo].label, out _, out smarkNo, out param))
                 {
-                    var stmarkSetting = stmarkSetings.Where(m => m.No == smarkNo).FirstOrDefault();
+                    var stmarkSetting = stmarkSettings.Where(m => m.No == smarkNo).FirstOrDefault();
                     if (stmarkSetting != null)
                     {
                         // The existing mark number and vertical offset are kept, so the user's
@@ -702,7 +702,7 @@ namespace MelviRix.Monitor
                         // Removing the matched setting ensures each setting backs at most one
                         // mark. Settings left over after the loop get new marks with a zero
                         // vertical offset.
-                        stmarkSetings.Remove(stmarkSetting);
+                        stmarkSettings.Remove(stmarkSetting);
                     }
                     else
                     {
@@ -713,7 +713,7 @@ namespace MelviRix.Monitor
                 }
             }
 
-            foreach (StatisticMarkSetting stmarkSetting in stmarkSetings)
+            foreach (StatisticMarkSetting stmarkSetting in stmarkSettings)
             {
                 DataMark mark = StatisticMarkManager.MakeDataMark(setting, stmarkSetting, T1, T2, T1Time, T2Time, 0);
                 statisticMarks.Add(mark);
@@ -791,10 +791,10 @@ namespace MelviRix.Monitor
             List<string> variableNames = new List<string>();
             List<double> variableValues = new List<double>();
 
-            foreach (Variable var in s.Values)
+            foreach (Variable variable in s.Values)
             {
-                variableNames.Add(var.Name);
-                variableValues.Add(var.Value);
+                variableNames.Add(variable.Name);
+                variableValues.Add(variable.Value);
             }
 
             mathEngine.Setup(
@@ -860,26 +860,26 @@ namespace MelviRix.Monitor
         public void UpdateVariableFromMark()
         {
             DisplaySetting setting = GetDisplaySetting();
-            DataMark mark01 = FindMark(setting, "T1").Value;
-            DataMark mark02 = FindMark(setting, "T2").Value;
+            DataMark t1Mark = FindMark(setting, "T1").Value;
+            DataMark t2Mark = FindMark(setting, "T2").Value;
             // This assumes mathSetting.Values has at least two entries. Slot 0 is always T1 and
             // slot 1 is always T2.
             this.mathSetting.Values[0].Name = "T1";
             this.mathSetting.Values[1].Name = "T2";
 
             // A data number of 0 or less is stored as -1. Here -1 means the mark is absent.
-            if (mark01.dataNo > 0)
+            if (t1Mark.dataNo > 0)
             {
-                this.mathSetting.Values[0].Value = mark01.dataNo;
+                this.mathSetting.Values[0].Value = t1Mark.dataNo;
             }
             else
             {
                 this.mathSetting.Values[0].Value = -1;
             }
 
-            if (mark02.dataNo > 0)
+            if (t2Mark.dataNo > 0)
             {
-                this.mathSetting.Values[1].Value = mark02.dataNo;
+                this.mathSetting.Values[1].Value = t2Mark.dataNo;
             }
             else
             {
@@ -983,10 +983,10 @@ namespace MelviRix.Monitor
                 List<string> variableNames = new List<string>();
                 List<double> variableValues = new List<double>();
 
-                foreach (Variable var in mathSetting.Values)
+                foreach (Variable variable in mathSetting.Values)
                 {
-                    variableNames.Add(var.Name);
-                    variableValues.Add(var.Value);
+                    variableNames.Add(variable.Name);
+                    variableValues.Add(variable.Value);
                 }
 
                 // The first group's provider is replaced by the math provider. rawMonitorGroups
@@ -1335,36 +1335,36 @@ namespace MelviRix.Monitor
 
             if (isExtFunc)
             {
-                int tempIndex = 0;
+                int startIndex = 0;
                 if (wiring == "3V3A")
                 {
                     // In 3V3A wiring the first three tags are the derived phase voltages, not
                     // report functions, so they get no extended copy.
-                    tempIndex = 3;
+                    startIndex = 3;
                 }
-                for (int i = tempIndex; i < tagIdx; i++)
+                for (int i = startIndex; i < tagIdx; i++)
                 {
-                    string per = "";
+                    string period = "";
                     // The period is taken from the middle part of the tag name only when the name
                     // has more than two '_' parts. A two-part name such as "U_period" leaves it
                     // empty.
-                    string[] tgs = s.Tags[i].tagInfo.tagNo.Split('_');
-                    if (tgs.Length > 2)
+                    string[] nameParts = s.Tags[i].tagInfo.tagNo.Split('_');
+                    if (nameParts.Length > 2)
                     {
-                        per = tgs[1];
+                        period = nameParts[1];
                     }
 
                     // Each extended tag is written right after the last normal tag. Its slot is
-                    // tagIdx + i - tempIndex, so the three 3V3A helper tags are skipped. For
-                    // example, with tagIdx 12 and tempIndex 3, tag 3 is copied to slot 12 and tag
+                    // tagIdx + i - startIndex, so the three 3V3A helper tags are skipped. For
+                    // example, with tagIdx 12 and startIndex 3, tag 3 is copied to slot 12 and tag
                     // 11 to slot 20. The copy needs its own index and math channel number, so it
                     // does not collide with its source.
-                    s.Tags[tagIdx + i - tempIndex] = s.Tags[i].Clone();
-                    s.Tags[tagIdx + i - tempIndex].tagInfo.index = (short)(tagIdx + i - tempIndex);
-                    s.Tags[tagIdx + i - tempIndex].tagInfo.tagNo += "_A";
-                    s.Tags[tagIdx + i - tempIndex].expression =
-                        "POST_" + per + "(A" + ((i + 1).ToString() + ",T1,T2)");
-                    s.Tags[tagIdx + i - tempIndex].tagInfo.channelInfo.no = TagConfig.MakeMathChNo(s.Tags[tagIdx + i - tempIndex].tagInfo.index);
+                    s.Tags[tagIdx + i - startIndex] = s.Tags[i].Clone();
+                    s.Tags[tagIdx + i - startIndex].tagInfo.index = (short)(tagIdx + i - startIndex);
+                    s.Tags[tagIdx + i - startIndex].tagInfo.tagNo += "_A";
+                    s.Tags[tagIdx + i - startIndex].expression =
+                        "POST_" + period + "(A" + ((i + 1).ToString() + ",T1,T2)");
+                    s.Tags[tagIdx + i - startIndex].tagInfo.channelInfo.no = TagConfig.MakeMathChNo(s.Tags[tagIdx + i - startIndex].tagInfo.index);
                 }
             }
 
@@ -1373,13 +1373,13 @@ namespace MelviRix.Monitor
 
         private double GetRatedValue(string func,
             string wiring, double ratedU, double ratedPhaseU, double ratedP, double ratedI,
-            bool isSinglePhaseFuc = false, string eleNo = "")
+            bool isSinglePhaseFunc = false, string eleNo = "")
         {
             // Every branch below overwrites this default. Functions not listed are left unscaled
             // with a rated value of 1.
             double ratedValue = 100;
 
-            if (isSinglePhaseFuc)
+            if (isSinglePhaseFunc)
             {
                 if (func == "U")
                 {
@@ -1557,7 +1557,7 @@ namespace MelviRix.Monitor
             GetStatisticT1T2Mark(displaySetting, out T1, out T1Time, out T2, out T2Time);
 
             IBusyIndicator busyIndicator = Application.Current.MainWindow as IBusyIndicator;
-            Thread m_oNewThread = new Thread(new ThreadStart(() =>
+            Thread reportThread = new Thread(new ThreadStart(() =>
             {
                 ReportErrorCode errorCode = ReportErrorCode.Success;
 
@@ -1620,15 +1620,15 @@ namespace MelviRix.Monitor
                     });
                 }
             }));
-            m_oNewThread.CurrentCulture = culture;
-            m_oNewThread.CurrentUICulture = culture;
-            m_oNewThread.SetApartmentState(ApartmentState.STA);
+            reportThread.CurrentCulture = culture;
+            reportThread.CurrentUICulture = culture;
+            reportThread.SetApartmentState(ApartmentState.STA);
 
             if (busyIndicator != null)
             {
                 busyIndicator.ShowProgressIndicator(Resource.IDS_MakeReport);
             }
-            m_oNewThread.Start();
+            reportThread.Start();
 
             return true;
         }
@@ -1866,14 +1866,14 @@ namespace MelviRix.Monitor
                                 monitorGroups[0].DisplaySetting = setting;
                             }
 
-                            var ite = monitorGroups.Where(i => i.MonitorGroupNo == monitorGroupNo);
-                            if (ite != null)
+                            var matches = monitorGroups.Where(i => i.MonitorGroupNo == monitorGroupNo);
+                            if (matches != null)
                             {
                                 // First() throws when no group has this number.
-                                var val = ite.ToList().First();
-                                if (val != null)
+                                var matchedGroup = matches.ToList().First();
+                                if (matchedGroup != null)
                                 {
-                                    val.DisplaySetting = setting;
+                                    matchedGroup.DisplaySetting = setting;
                                 }
                             }
 
@@ -1887,13 +1887,13 @@ namespace MelviRix.Monitor
                                 setting.timeMode = this.timeMode;
 
                                 int monitorGroupNo = GetMonitorGroupNoFromFileName(dataFiles[0]);
-                                var ite = monitorGroups.Where(i => i.MonitorGroupNo == monitorGroupNo);
-                                if (ite != null)
+                                var matches = monitorGroups.Where(i => i.MonitorGroupNo == monitorGroupNo);
+                                if (matches != null)
                                 {
-                                    var val = ite.ToList().First();
-                                    if (val != null)
+                                    var matchedGroup = matches.ToList().First();
+                                    if (matchedGroup != null)
                                     {
-                                        val.DisplaySetting = setting;
+                                        matchedGroup.DisplaySetting = setting;
                                     }
                                 }
                             }
@@ -1918,13 +1918,13 @@ namespace MelviRix.Monitor
                                 monitorGroups[i].DisplaySetting = setting;
                             }
 
-                            var ite = monitorGroups.Where(i01 => i01.MonitorGroupNo == monitorGroupNo);
-                            if (ite != null)
+                            var matches = monitorGroups.Where(g => g.MonitorGroupNo == monitorGroupNo);
+                            if (matches != null)
                             {
-                                var val = ite.ToList().First();
-                                if (val != null)
+                                var matchedGroup = matches.ToList().First();
+                                if (matchedGroup != null)
                                 {
-                                    val.DisplaySetting = setting;
+                                    matchedGroup.DisplaySetting = setting;
                                 }
                             }
                         }
@@ -2512,13 +2512,13 @@ namespace MelviRix.Monitor
                             jRoot = Newtonsoft.Json.Linq.JObject.Parse(jstring);
 
                             // A file without an "alarms" key yields an empty set.
-                            if (jRoot[rootJasonKey] == null)
+                            if (jRoot[rootJsonKey] == null)
                             {
-                                jRoot[rootJasonKey] = new Newtonsoft.Json.Linq.JArray();
+                                jRoot[rootJsonKey] = new Newtonsoft.Json.Linq.JArray();
                             }
                             else
                             {
-                                Newtonsoft.Json.Linq.JToken jAlarms = jRoot[rootJasonKey];
+                                Newtonsoft.Json.Linq.JToken jAlarms = jRoot[rootJsonKey];
                                 int totalCount = jAlarms.ToList().Count;
                                 int current = 0;
 
@@ -2574,7 +2574,7 @@ namespace MelviRix.Monitor
         #endregion
 
         #region 统计
-        private void GenerateStatisticAysnc(int groupNo, DateTime cursorA, DateTime cursorB,
+        private void GenerateStatisticAsync(int groupNo, DateTime cursorA, DateTime cursorB,
             Action<List<StatisticResult>> postAction)
         {
             string tip = Resource.IDS_GeneratingStatistics;

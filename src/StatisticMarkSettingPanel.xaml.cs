@@ -115,12 +115,12 @@ namespace MelviRix.Monitor
             {
                 // The first entry in SelectedItems is the source, which depends on selection order
                 // rather than on row order.
-                StatisticMarkSetting SelectedItem = dgMark.SelectedItems[0] as StatisticMarkSetting;
+                StatisticMarkSetting selectedItem = dgMark.SelectedItems[0] as StatisticMarkSetting;
                 if (btn.CommandParameter.ToString() == "RefChNo")
                 {
                     for (int i = 1; i < dgMark.SelectedItems.Count; ++i)
                     {
-                        ((StatisticMarkSetting)dgMark.SelectedItems[i]).RefChNo = SelectedItem.RefChNo;
+                        ((StatisticMarkSetting)dgMark.SelectedItems[i]).RefChNo = selectedItem.RefChNo;
                         ((StatisticMarkSetting)dgMark.SelectedItems[i]).OnPropertyChanged("RefChNo");
                     }
                 }
@@ -128,7 +128,7 @@ namespace MelviRix.Monitor
                 {
                     for (int i = 1; i < dgMark.SelectedItems.Count; ++i)
                     {
-                        ((StatisticMarkSetting)dgMark.SelectedItems[i]).BaseTime = SelectedItem.BaseTime;
+                        ((StatisticMarkSetting)dgMark.SelectedItems[i]).BaseTime = selectedItem.BaseTime;
                         ((StatisticMarkSetting)dgMark.SelectedItems[i]).OnPropertyChanged("BaseTime");
                     }
                 }
@@ -136,7 +136,7 @@ namespace MelviRix.Monitor
                 {
                     for (int i = 1; i < dgMark.SelectedItems.Count; ++i)
                     {
-                        ((StatisticMarkSetting)dgMark.SelectedItems[i]).MarkType = SelectedItem.MarkType;
+                        ((StatisticMarkSetting)dgMark.SelectedItems[i]).MarkType = selectedItem.MarkType;
                         ((StatisticMarkSetting)dgMark.SelectedItems[i]).OnPropertyChanged("MarkType");
                     }
                 }
@@ -144,7 +144,7 @@ namespace MelviRix.Monitor
                 {
                     for (int i = 1; i < dgMark.SelectedItems.Count; ++i)
                     {
-                        ((StatisticMarkSetting)dgMark.SelectedItems[i]).T = SelectedItem.T;
+                        ((StatisticMarkSetting)dgMark.SelectedItems[i]).T = selectedItem.T;
                         ((StatisticMarkSetting)dgMark.SelectedItems[i]).OnPropertyChanged("T");
                     }
                 }
@@ -152,7 +152,7 @@ namespace MelviRix.Monitor
                 {
                     for (int i = 1; i < dgMark.SelectedItems.Count; ++i)
                     {
-                        ((StatisticMarkSetting)dgMark.SelectedItems[i]).DeltaT1 = SelectedItem.DeltaT1;
+                        ((StatisticMarkSetting)dgMark.SelectedItems[i]).DeltaT1 = selectedItem.DeltaT1;
                         ((StatisticMarkSetting)dgMark.SelectedItems[i]).OnPropertyChanged("DeltaT1");
                     }
                 }
@@ -160,7 +160,7 @@ namespace MelviRix.Monitor
                 {
                     for (int i = 1; i < dgMark.SelectedItems.Count; ++i)
                     {
-                        ((StatisticMarkSetting)dgMark.SelectedItems[i]).DeltaT2 = SelectedItem.DeltaT2;
+                        ((StatisticMarkSetting)dgMark.SelectedItems[i]).DeltaT2 = selectedItem.DeltaT2;
                         ((StatisticMarkSetting)dgMark.SelectedItems[i]).OnPropertyChanged("DeltaT2");
                     }
                 }
@@ -168,7 +168,7 @@ namespace MelviRix.Monitor
                 {
                     for (int i = 1; i < dgMark.SelectedItems.Count; ++i)
                     {
-                        ((StatisticMarkSetting)dgMark.SelectedItems[i]).ScaleMin = SelectedItem.ScaleMin;
+                        ((StatisticMarkSetting)dgMark.SelectedItems[i]).ScaleMin = selectedItem.ScaleMin;
                         ((StatisticMarkSetting)dgMark.SelectedItems[i]).OnPropertyChanged("ScaleMin");
                     }
                 }
@@ -176,7 +176,7 @@ namespace MelviRix.Monitor
                 {
                     for (int i = 1; i < dgMark.SelectedItems.Count; ++i)
                     {
-                        ((StatisticMarkSetting)dgMark.SelectedItems[i]).ScaleMax = SelectedItem.ScaleMax;
+                        ((StatisticMarkSetting)dgMark.SelectedItems[i]).ScaleMax = selectedItem.ScaleMax;
                         ((StatisticMarkSetting)dgMark.SelectedItems[i]).OnPropertyChanged("ScaleMax");
                     }
                 }
@@ -193,7 +193,7 @@ namespace MelviRix.Monitor
             System.Windows.Controls.Button btn = (System.Windows.Controls.Button)sender;
             if (dgMark.SelectedItems.Count > 0)
             {
-                StatisticMarkSetting SelectedItem = dgMark.SelectedItems[0] as StatisticMarkSetting;
+                StatisticMarkSetting selectedItem = dgMark.SelectedItems[0] as StatisticMarkSetting;
                 string baseName;
                 int digitNum;
                 int value;
@@ -201,11 +201,11 @@ namespace MelviRix.Monitor
                 {
                     // A name with no trailing digits gives width 0 and start value 0, so the next
                     // rows are named base+"1", base+"2", and so on.
-                    ParseStringEndDigit(SelectedItem.Name, out baseName, out digitNum, out value);
-                    int badd = 1;
-                    for (int i = 1; i < dgMark.SelectedItems.Count; ++i, ++badd)
+                    ParseStringEndDigit(selectedItem.Name, out baseName, out digitNum, out value);
+                    int increment = 1;
+                    for (int i = 1; i < dgMark.SelectedItems.Count; ++i, ++increment)
                     {
-                        ((StatisticMarkSetting)dgMark.SelectedItems[i]).Name = MakeNameByPattern(baseName, digitNum, value + badd, 32);
+                        ((StatisticMarkSetting)dgMark.SelectedItems[i]).Name = MakeNameByPattern(baseName, digitNum, value + increment, StatisticMarkSetting.NameMaxLen);
                         ((StatisticMarkSetting)dgMark.SelectedItems[i]).OnPropertyChanged("Name");
                     }
                 }
@@ -216,7 +216,7 @@ namespace MelviRix.Monitor
         /// Toggles between select-all and select-none: if any row is unselected, all rows become
         /// selected.
         /// </summary>
-        private void toolReveaseClicked(object sender, RoutedEventArgs e)
+        private void toolReverseClicked(object sender, RoutedEventArgs e)
         {
             dgMark.CommitEdit(DataGridEditingUnit.Row, true);
             System.Windows.Controls.Button btn = (System.Windows.Controls.Button)sender;

@@ -108,8 +108,8 @@ namespace MelviRix.Monitor
         /// <summary>
         /// 測定値の統計標注値文字列を計算する（平均値、最大値、最小値、RMS）。
         /// </summary>
-        /// <param name="avg"></param>
-        private string MakeDataValueString(double avg)
+        /// <param name="value"></param>
+        private string MakeDataValueString(double value)
         {
             string retValue = "";
 
@@ -117,7 +117,7 @@ namespace MelviRix.Monitor
             if (null != ch)
             {
                 string unit = ch.GetUnit();
-                retValue = DataHelper.ConvertValueToString(avg, DataStatus.Normal, ch.GetDeciPos(), unit, 2);
+                retValue = DataHelper.ConvertValueToString(value, DataStatus.Normal, ch.GetDeciPos(), unit, 2);
             }
 
             return retValue;
@@ -190,15 +190,15 @@ namespace MelviRix.Monitor
 
         private long GetDeltaT2DataNo()
         {
-            long delt1No = CursorB + (long)Math.Round(param.DeltaT2 / 1000.0 / GetInterval());
-            return delt1No;
+            long delt2No = CursorB + (long)Math.Round(param.DeltaT2 / 1000.0 / GetInterval());
+            return delt2No;
         }
 
         private long GetDataNo(long tNo)
         {
             // For example T = 2000 at a 0.5 s interval puts the cursor 4 samples after tNo.
-            long No = tNo + (long)Math.Round(param.T / 1000.0 / GetInterval());
-            return No;
+            long dataNo = tNo + (long)Math.Round(param.T / 1000.0 / GetInterval());
+            return dataNo;
         }
 
         private double CalcAverageValue()

@@ -280,21 +280,20 @@ namespace MelviRix.Monitor
 
             if (dataProviders != null)
             {
-                // Despite its name, this holds the active group number, which the dialog reads and
-                // may then change.
-                int groupCount = this.monitor.GetActiveGroupNo();
+                // The dialog reads the active group number and may then change it.
+                int activeGroupNoBak = this.monitor.GetActiveGroupNo();
                 // The dialog edits a clone of the merged settings, so the live settings stay
                 // untouched when the dialog is cancelled.
-                var org = DisplaySettingHelper.Clone(MergeDisplaySetting(this.dataModel.GetDisplaySettings()));
+                var clonedSetting = DisplaySettingHelper.Clone(MergeDisplaySetting(this.dataModel.GetDisplaySettings()));
 
                 DisplaySettingPanel panel = new DisplaySettingPanel(20, 1000, culture);
-                panel.Setup(dataProviders, org, org.labelMode, groupCount, isMulti: true, selectTagFunc: selectTagFunc);
+                panel.Setup(dataProviders, clonedSetting, clonedSetting.labelMode, activeGroupNoBak, isMulti: true, selectTagFunc: selectTagFunc);
 
                 var dlg = new CustomWindow.CustomDialog(System.Windows.Application.Current.MainWindow, Resource.IDS_DisplaySetting, true, panel, (sender) => true) { Width = 1105d, Height = 530d };
                 bool? result = dlg.ShowDialog();
                 if (result == true)
                 {
-                    groupCount = panel.ActiveGroupNo;
+                    activeGroupNoBak = panel.ActiveGroupNo;
 
                     var settings = new List<DisplaySetting>();
                     // Each provider receives its own setting extracted from the single edited
@@ -302,7 +301,7 @@ namespace MelviRix.Monitor
                     // tags.
                     for (int n = 0; n < dataProviders.Count; n++)
                     {
-                        DisplaySetting setting = DisplaySettingHelper.ExtractDisplaySetting(dataProviders[n], org);
+                        DisplaySetting setting = DisplaySettingHelper.ExtractDisplaySetting(dataProviders[n], clonedSetting);
                         settings.Add(setting);
                     }
 
@@ -311,7 +310,7 @@ namespace MelviRix.Monitor
                     // Setup rebuilds the groups, so the active group is reapplied after it rather
                     // than before.
                     this.monitor.Setup(this.dataModel.GetMonitorGroups());
-                    monitor.SetActiveGroupNo(groupCount);
+                    monitor.SetActiveGroupNo(activeGroupNoBak);
                 }
             }
         }
@@ -803,26 +802,26 @@ namespace MelviRix.Monitor
         {
             var settings = this.dataModel.GetDisplaySettings();
 
-            int index = variableNames.IndexOf("T1");
-            int index2 = variableNames.IndexOf("T2");
+            int t1Index = variableNames.IndexOf("T1");
+            int t2Index = variableNames.IndexOf("T2");
 
             var t1Pair = FileViewDataModel.FindMark(settings[0], "T1");
             var t2Pair = FileViewDataModel.FindMark(settings[0], "T2");
             // A missing mark is taken to be one with an empty label. The found pair's Value is
             // then treated as a copy: it is changed and written back by its key.
-            if (!string.IsNullOrEmpty(t1Pair.Value.label) && index >= 0)
+            if (!string.IsNullOrEmpty(t1Pair.Value.label) && t1Index >= 0)
             {
                 var number = t1Pair.Key;
                 var mark = t1Pair.Value;
-                mark.dataNo = (long)variableValues[index];
+                mark.dataNo = (long)variableValues[t1Index];
 
                 settings[0].dataMarks[number] = mark;
             }
-            else if (index >= 0)
+            else if (t1Index >= 0)
             {
                 var mark = new DataMark()
                 {
-                    dataNo = (long)variableValues[index],
+                    dataNo = (long)variableValues[t1Index],
                     groupMask = -1L,
                     label = DataMarkHelper.MakeMarkParam("T1", invisibleInTrend: false, visibleInSpectrum: true),
                     MarkNo = -1,
@@ -833,19 +832,19 @@ namespace MelviRix.Monitor
                 settings[0].AddMark(mark);
             }
 
-            if (!string.IsNullOrEmpty(t2Pair.Value.label) && index2 >= 0)
+            if (!string.IsNullOrEmpty(t2Pair.Value.label) && t2Index >= 0)
             {
                 var number = t2Pair.Key;
                 var mark = t2Pair.Value;
-                mark.dataNo = (long)variableValues[index2];
+                mark.dataNo = (long)variableValues[t2Index];
 
                 settings[0].dataMarks[number] = mark;
             }
-            else if (index2 >= 0)
+            else if (t2Index >= 0)
             {
                 var mark = new DataMark()
                 {
-                    dataNo = (long)variableValues[index2],
+                    dataNo = (long)variableValues[t2Index],
                     groupMask = -1L,
                     label = DataMarkHelper.MakeMarkParam("T2", invisibleInTrend: false, visibleInSpectrum: true),
                     MarkNo = -1,

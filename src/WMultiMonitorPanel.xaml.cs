@@ -389,7 +389,7 @@ namespace MelviRix.Monitor
                     DateTime cursorA, cursorB;
                     monitor.GetCursor(out cursorA, out cursorB);
                     int activeGroupNo = monitor.GetActiveGroupNo();
-                    GenerateStatisticAysnc(activeGroupNo, cursorA, cursorB, (List<StatisticResult> results) =>
+                    GenerateStatisticAsync(activeGroupNo, cursorA, cursorB, (List<StatisticResult> results) =>
                     {
                         // Unit conversion always follows the first group's setting; with no
                         // setting yet it is off.
@@ -403,7 +403,7 @@ namespace MelviRix.Monitor
                 DateTime cursorA, cursorB;
                 monitor.GetCursor(out cursorA, out cursorB);
                 int activeGroupNo = monitor.GetActiveGroupNo();
-                GenerateStatisticAysnc(activeGroupNo, cursorA, cursorB, (List<StatisticResult> results) =>
+                GenerateStatisticAsync(activeGroupNo, cursorA, cursorB, (List<StatisticResult> results) =>
                 {
                     CustomResizableDialog dialog = new CustomResizableDialog(Application.Current.MainWindow, Resource.IDS_Statistic, false, statisticsPanel)
                     {
@@ -549,7 +549,7 @@ namespace MelviRix.Monitor
         /// Above 50000 selected values, progress is reported to the main window when it implements
         /// IBusyIndicator; otherwise the work runs with no indicator.
         /// </summary>
-        void GenerateStatisticAysnc(int groupNo, DateTime cursorA, DateTime cursorB, Action<List<StatisticResult>> postAction)
+        void GenerateStatisticAsync(int groupNo, DateTime cursorA, DateTime cursorB, Action<List<StatisticResult>> postAction)
         {
             string tipFormat = Resource.IDS_GeneratingStatistics;
 
