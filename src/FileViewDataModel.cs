@@ -854,7 +854,6 @@ namespace MelviRix.Monitor
 
             mathSettingDlg.CloseButtonVisible = Visibility.Collapsed;
             mathSettingDlg.Show();
-            return;
         }
 
         public void UpdateVariableFromMark()
@@ -976,8 +975,7 @@ namespace MelviRix.Monitor
             if (config.TagList.Count > 0)
             {
                 // Fast mode is used when the first channel carries no data status. It also
-                // disables TLOG calculation and makes NA points reuse the previous value (lines
-                // 912-913).
+                // disables TLOG calculation and makes NA points reuse the previous value.
                 mathCalc.FastMode = !rawMonitorGroups[0].DataProvider.GetChannel(0).DataStatusExist;
 
                 List<string> variableNames = new List<string>();
@@ -1012,16 +1010,11 @@ namespace MelviRix.Monitor
 
             work.DoWork += new DoWorkEventHandler((s, args) =>
             {
-                System.Diagnostics.Stopwatch sw = new System.Diagnostics.Stopwatch();
-                sw.Start();
-
                 // StartMath and StopMath bracket Execute. Progress is reported through the worker
                 // passed in.
                 mathEngine.StartMath(false);
                 mathEngine.Execute(work, startNo, endNo);
                 mathEngine.StopMath();
-
-                sw.Stop();
             });
 
             work.ProgressChanged += (object sender, ProgressChangedEventArgs e) =>
@@ -1468,7 +1461,6 @@ namespace MelviRix.Monitor
 
         private static TagInfo CreateMathTag(int tagIndex, string chName, string unit)
         {
-            string tagComment = chName;
             // Math tags are given a fixed -500 to 500 range and no alarms, so a percent or
             // per-unit value keeps a sensible default scale.
             TagInfo tagInfo = new TagInfo
@@ -1479,7 +1471,7 @@ namespace MelviRix.Monitor
                 dataType = 0x0404,
                 decimalPoint = 6,
                 tagNo = chName,
-                tagComment = tagComment,
+                tagComment = chName,
                 channelInfo = new ChannelInfo
                 {
                     no = TagConfig.MakeMathChNo(tagIndex),
@@ -1492,7 +1484,7 @@ namespace MelviRix.Monitor
                     rangeMin = -500,
                     rangeMax = 500,
                     tagNo = chName,
-                    tagComment = tagComment,
+                    tagComment = chName,
                     unit = unit,
                     alarmTypes = new short[4],
                     alarmValues = new double[4],
@@ -1502,7 +1494,7 @@ namespace MelviRix.Monitor
             for (int i = 0; i < 4; i++)
             {
                 tagInfo.channelInfo.alarmTypes[i] = 0;
-                tagInfo.channelInfo.alarmValues[i] = (int)0;
+                tagInfo.channelInfo.alarmValues[i] = 0;
             }
 
             return tagInfo;
@@ -1820,13 +1812,7 @@ namespace MelviRix.Monitor
 
         private ErrorCode OpenDataFiles()
         {
-            System.Diagnostics.Stopwatch sw = new System.Diagnostics.Stopwatch();
-            sw.Start();
-
             ErrorCode errorCode = ConstructHistoryDataProvider();
-
-            sw.Stop();
-            sw.Restart();
 
             // Everything below runs only after all data blocks have loaded. OnDataProviderReady is
             // raised from inside this callback, not when the method returns.
@@ -1834,9 +1820,6 @@ namespace MelviRix.Monitor
             {
                 ExecAllDataAction(() =>
                 {
-                    sw.Stop();
-                    sw.Restart();
-
                     // The block file of the first data file stays open while settings, math cache,
                     // ISP and LVRT data are read from it. It is closed without writing at the end.
                     BlockFileTool.OpenExistFile(dataFiles[0]);
@@ -1938,9 +1921,6 @@ namespace MelviRix.Monitor
                         alarms = null;
                     }
 
-                    sw.Stop();
-                    sw.Restart();
-
                     // The raw list is rebuilt on each open and shares the display settings with
                     // monitorGroups.
                     rawMonitorGroups = new List<SMonitorGroupInfo>();
@@ -1963,10 +1943,6 @@ namespace MelviRix.Monitor
                             DisplaySetting = monitorGroups[i].DisplaySetting
                         });
                     }
-
-                    sw.Stop();
-                    sw.Restart();
-
 
                     LoadStatisticMarkSetting();
 
@@ -1991,7 +1967,6 @@ namespace MelviRix.Monitor
                             ExecuteMath(mathSetting.StartNo, mathSetting.EndNo,
                                 (List<string> vns, List<double> vvs) =>
                                 {
-                                    sw.Stop();
                                     OnDataProviderReady?.Invoke(this, null);
                                 }
                               );
@@ -2368,9 +2343,8 @@ namespace MelviRix.Monitor
             DisplaySetting setting;
             Guid id;
             string appProperty;
-            ErrorCode ret_;
             FileInfo selectedFile = new FileInfo(dataFile);
-            if ((ret_ = DataFileAccess.ReadDataFileInfo(dataFile, out tags, out originNo, out originTime, out interval, out scanInterval, out setting, out id, out appProperty)) == ErrorCode.Success)
+            if (DataFileAccess.ReadDataFileInfo(dataFile, out tags, out originNo, out originTime, out interval, out scanInterval, out setting, out id, out appProperty) == ErrorCode.Success)
             {
                 List<string> files = Directory.GetFiles(Path.GetDirectoryName(dataFile)).ToList().FindAll(
                     (string file) =>

@@ -535,8 +535,7 @@ namespace MelviRix.Monitor
                     // ChList stores for "CH3". If that index is one of the current channels, the
                     // rated current is used; otherwise the rated line voltage is used. Tags like
                     // "CH0" or "CHx" that don't parse also fall back to RatedU.
-                    var result = int.TryParse(tagNo.Replace("CH", ""), out int chNo);
-                    if (result == true && chNo > 0)
+                    if (int.TryParse(tagNo.Replace("CH", ""), out int chNo) && chNo > 0)
                     {
                         var chIndex = chNo - 1;
                         if (chIndex == I1Ch || chIndex == I2Ch || chIndex == I3Ch)

@@ -363,8 +363,8 @@ namespace MelviRix.Monitor
                 // データ番号(通道No.)に該当するチャンネルを取得
                 IChannel ch = provider.GetChannel(index);
 
-                long @tNo = mark.BaseTime == (int)BASE_TIME.REF_T1 ? T1 : T2;
-                StatisticMarkValue smv = new StatisticMarkValue(provider, ch, @tNo, mark);
+                long tNo = mark.BaseTime == (int)BASE_TIME.REF_T1 ? T1 : T2;
+                StatisticMarkValue smv = new StatisticMarkValue(provider, ch, tNo, mark);
                 sValue = smv.CalcMarkValue();
             }
 

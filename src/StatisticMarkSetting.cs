@@ -120,13 +120,11 @@ namespace MelviRix.Monitor
         #region 非序列化数据
 
         /// <summary>
+        /// 线条颜色，用于WpfMonitor
         /// Computed brush over the serialized markColor field; this member is not written to the
         /// file.
         /// </summary>
         [IgnoreDataMember]
-        /// <summary>
-        /// 线条颜色，用于WpfMonitor
-        /// </summary>
         public Brush MarkColor 
         {
             get
@@ -140,13 +138,11 @@ namespace MelviRix.Monitor
             }
         }
         /// <summary>
+        /// 标识图片名称，用于DataGrid显示
         /// Picks the grid icon from the first merged application resource dictionary by MarkType;
         /// unknown types use the instant icon.
         /// </summary>
         [IgnoreDataMember]
-        /// <summary>
-        /// 标识图片名称，用于DataGrid显示
-        /// </summary>
         public ImageSource SampleImage
         {
             get
@@ -199,10 +195,10 @@ namespace MelviRix.Monitor
         {
             ColorValue cv = new ColorValue();
             System.Windows.Media.Color c = (System.Windows.Media.Color)ColorConverter.ConvertFromString(brush.ToString());
-            cv.A = (byte)c.A;
-            cv.R = (byte)c.R;
-            cv.G = (byte)c.G;
-            cv.B = (byte)c.B;
+            cv.A = c.A;
+            cv.R = c.R;
+            cv.G = c.G;
+            cv.B = c.B;
             return cv;
         }
 

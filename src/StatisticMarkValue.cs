@@ -155,26 +155,25 @@ namespace MelviRix.Monitor
         {
             string retValue = "";
 
-            double value = time;
-            if (value > 3600)
+            if (time > 3600)
             {
-                retValue = String.Format("{0:0.00}h", value / 3600);
+                retValue = String.Format("{0:0.00}h", time / 3600);
             }
-            else if (value > 60)
+            else if (time > 60)
             {
-                retValue = String.Format("{0:0.00}min", value / 60);
+                retValue = String.Format("{0:0.00}min", time / 60);
             }
-            else if (value > 1)
+            else if (time > 1)
             {
-                retValue = String.Format("{0:0.00}s", value);
+                retValue = String.Format("{0:0.00}s", time);
             }
-            else if (value > 0.001)
+            else if (time > 0.001)
             {
-                retValue = String.Format("{0:0.00}ms", value * 1000);
+                retValue = String.Format("{0:0.00}ms", time * 1000);
             }
-            else if (value > 0.000001)
+            else if (time > 0.000001)
             {
-                retValue = String.Format("{0:0.00}us", value * 1000 * 1000);
+                retValue = String.Format("{0:0.00}us", time * 1000 * 1000);
             }
 
             return retValue;

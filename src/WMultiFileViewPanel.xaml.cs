@@ -485,8 +485,7 @@ namespace MelviRix.Monitor
 
         public bool Print(PrintSetting ps, List<StatisticDataModel> statisticData, System.Drawing.Printing.PageSettings pages, System.Drawing.Graphics gr)
         {
-            var result = this.monitor.Print(ps, statisticData, pages, gr, this.CurrentFilePaths, this.GetFileDeviceSerialNo());
-            return result;
+            return this.monitor.Print(ps, statisticData, pages, gr, this.CurrentFilePaths, this.GetFileDeviceSerialNo());
         }
 
         public void PostPrint()
